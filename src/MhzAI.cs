@@ -211,7 +211,7 @@ public class MhzAI : MonoBehaviour
         nextNoise = Time.time + 0.05f;
         Vector2 o = new(Random.value, Random.value);
         // A negative x scale mirrors the tiling on about half the ticks.
-        Vector2 s = new(Random.value < 0.5f ? 1 : -1, 1) * 0.6f;
+        Vector2 s = new Vector2(Random.value < 0.5f ? 1 : -1, 1) * 0.6f;
         Color c = new(1, 1, 1, Random.Range(0.3f, 0.55f));
         foreach (string t in new[] { "_MainTex", "_BaseMap" })
         {
