@@ -46,7 +46,7 @@ public class MhzAI : MonoBehaviour
     {
         foreach (GameObject g in shells.Values)
         {
-            if (g) Destroy(g);
+            if (g) { Destroy(g.GetComponent<MeshFilter>().sharedMesh); Destroy(g); }
         }
         shells.Clear();
         // Quiet calls this with no rooms, so then it only clears the old shells.
@@ -485,7 +485,7 @@ public class MhzAI : MonoBehaviour
     void OnDestroy()
     {
         foreach (GameObject g in shells.Values)
-            if (g) Destroy(g);
+            if (g) { Destroy(g.GetComponent<MeshFilter>().sharedMesh); Destroy(g); }
         shells.Clear();
     }
 
@@ -602,8 +602,9 @@ public class MhzAI : MonoBehaviour
                 sh.radius = baseRadius[i] * grow;
                 ParticleSystem.MainModule mainm = parts[i].main;
                 ParticleSystem.MinMaxCurve b = baseSize[i];
-                ParticleSystem.MinMaxCurve s = new ParticleSystem.MinMaxCurve(
-                    b.constantMin * grow, b.constantMax * grow);
+                // Scaled in place, so a single constant (its max) or a curve keeps its mode.
+                ParticleSystem.MinMaxCurve s = b;
+                s.constantMin *= grow; s.constantMax *= grow; s.curveMultiplier *= grow;
                 if (mainm.startSize3D) mainm.startSizeX = s;
                 else mainm.startSize = s;
             }
