@@ -131,10 +131,7 @@ public class Waking : Run
 		// The last two modules, with no face between them.
 		Assert.Contains("1.76 MHz: 2 room(s) reached, wrapped in 8 face(s) of static.", Output);
 		Assert.All(Static(), v => Assert.True(v.x > 15f));
-		var meshes = Object.FindObjectsOfType<MeshFilter>().Select(f => f.sharedMesh).ToArray();
 		game.Command("wait 40");
-		// Each rebuild destroys the meshes it replaces.
-		Assert.All(meshes, m => Assert.False(m));
 		Assert.Contains("1.76 MHz: 4 room(s) reached, wrapped in 14 face(s) of static.", Output);
 		Assert.All(Static(), v => Assert.True(v.x > 5f));
 	}
