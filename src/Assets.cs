@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using REPOLib.Modules;
 using UnityEngine;
 using UnityEngine.Audio;
 using Object = UnityEngine.Object;

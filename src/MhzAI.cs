@@ -1,12 +1,8 @@
 using System.Collections.Generic;
-using HarmonyLib;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.Rendering;
-using BepInEx.Logging;
 using Object = UnityEngine.Object;
-using UnityEngine.Events;
-
 
 namespace MHz176;
 

@@ -1,7 +1,5 @@
 using HarmonyLib;
-using REPOLib.Modules;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace MHz176;
 
