@@ -60,7 +60,7 @@ public class MhzAI : MonoBehaviour
             }
         }
         // each volume gives its four walls and its ceiling
-        int ri = 0;
+        int faces = 0;
         foreach (Module m in rooms)
         {
             if (!m) continue;
@@ -75,12 +75,12 @@ public class MhzAI : MonoBehaviour
                 {
                     // a box gives its own rotated half-extents, anything
                     // else its world bounds
-                    Vector3 center;
+                    Vector3 volumeCenter;
                     Vector3 ax, ay, az;
                     if (c is BoxCollider bc)
                     {
                         Transform tr = bc.transform;
-                        center = tr.TransformPoint(bc.center);
+                        volumeCenter = tr.TransformPoint(bc.center);
                         ax = tr.TransformVector(new(bc.size.x * 0.5f, 0, 0));
                         ay = tr.TransformVector(new(0, bc.size.y * 0.5f, 0));
                         az = tr.TransformVector(new(0, 0, bc.size.z * 0.5f));
@@ -88,12 +88,12 @@ public class MhzAI : MonoBehaviour
                     else
                     {
                         Vector3 e = c.bounds.extents;
-                        center = c.bounds.center;
+                        volumeCenter = c.bounds.center;
                         ax = new(e.x, 0, 0);
                         ay = new(0, e.y, 0);
                         az = new(0, 0, e.z);
                     }
-                    foreach ((Vector3 n, Vector3 u_, Vector3 v_) in new[]
+                    foreach ((Vector3 n, Vector3 du, Vector3 dv) in new[]
                     {
                         (ax, az, ay), (-ax, az, ay),
                         (az, ax, ay), (-az, ax, ay),
@@ -103,7 +103,7 @@ public class MhzAI : MonoBehaviour
                         Vector3 wn = n.normalized;
                         // another reached volume just past this face means
                         // it opens onto more room, not a wall
-                        Vector3 probe = center + n + wn * 0.5f;
+                        Vector3 probe = volumeCenter + n + wn * 0.5f;
                         bool covered = false;
                         foreach (Collider oc in volumes)
                         {
@@ -117,39 +117,39 @@ public class MhzAI : MonoBehaviour
                         if (covered) continue;
                         // pulled in by the inset; walls also reach a little
                         // below the volume's floor
-                        Vector3 u2 = u_ - u_.normalized * Inset;
-                        Vector3 v2 = v_ - v_.normalized * Inset;
-                        Vector3 mid = center + n - wn * Inset;
+                        Vector3 u2 = du - du.normalized * Inset;
+                        Vector3 v2 = dv - dv.normalized * Inset;
+                        Vector3 mid = volumeCenter + n - wn * Inset;
                         // Only the ceiling has ay as its normal, and no floor face is ever built.
                         if (n != ay)
                         {
                             // For a volume 4 units tall: half 2, hi 1.85, lo -2.6. The wall is
                             // 4.45 tall and its centre drops 0.375, so it runs from 0.6 under the
                             // floor to 0.15 under the top.
-                            float half = v_.magnitude;
+                            float half = dv.magnitude;
                             float hi = half - Inset;
                             float lo = -half - 0.6f;
-                            v2 = v_.normalized * (hi - lo) * 0.5f;
-                            mid += v_.normalized * (hi + lo) * 0.5f;
+                            v2 = dv.normalized * (hi - lo) * 0.5f;
+                            mid += dv.normalized * (hi + lo) * 0.5f;
                         }
                         AddFace(v, u, t, mid, u2, v2);
                         // Counts faces over all rooms, and only feeds the log line.
-                        ri++;
+                        faces++;
                     }
                 }
             }
 
-            Mesh _src = new();
-            _src.name = "1.76 MHz Room Static";
+            Mesh mesh = new();
+            mesh.name = "1.76 MHz Room Static";
             // large rooms can exceed a 16-bit index buffer
-            if (v.Count > 65000) _src.indexFormat = IndexFormat.UInt32;
-            _src.SetVertices(v);
-            _src.SetUVs(0, u);
-            _src.SetTriangles(t, 0);
-            _src.RecalculateNormals();
-            _src.RecalculateBounds();
+            if (v.Count > 65000) mesh.indexFormat = IndexFormat.UInt32;
+            mesh.SetVertices(v);
+            mesh.SetUVs(0, u);
+            mesh.SetTriangles(t, 0);
+            mesh.RecalculateNormals();
+            mesh.RecalculateBounds();
 
-            s.AddComponent<MeshFilter>().sharedMesh = _src;
+            s.AddComponent<MeshFilter>().sharedMesh = mesh;
             MeshRenderer mr = s.AddComponent<MeshRenderer>();
             mr.sharedMaterial = NoiseMat;
             mr.shadowCastingMode = ShadowCastingMode.Off;
@@ -158,15 +158,15 @@ public class MhzAI : MonoBehaviour
             // Keyed by module so the next rebuild can destroy it.
             shells[m] = s;
         }
-        Plugin.Log.LogInfo($"1.76 MHz: {rooms.Count} room(s) reached, wrapped in {ri} face(s) of static.");
+        Plugin.Log.LogInfo($"1.76 MHz: {rooms.Count} room(s) reached, wrapped in {faces} face(s) of static.");
     }
     // one double-sided quad, its uvs tiling once every 3 units
     static void AddFace(List<Vector3> v, List<Vector2> u, List<int> t,
         Vector3 c, Vector3 du, Vector3 dv)
     {
         // du and dv are half-extents, so a face 6 units wide gives ru = 2 repeats.
-        float ru = du.magnitude * 2f / 3f;
-        float rv = dv.magnitude * 2f / 3f;
+        float ru = du.magnitude * 2f / Tile;
+        float rv = dv.magnitude * 2f / Tile;
         int b = v.Count;
         v.Add(c - du - dv); v.Add(c + du - dv); v.Add(c + du + dv); v.Add(c - du + dv);
         u.Add(new(0, 0)); u.Add(new(ru, 0)); u.Add(new(ru, rv)); u.Add(new(0, rv));
