@@ -430,8 +430,7 @@ public class MhzAI : MonoBehaviour
     {
         rooms.Clear();
         List<Module> cand = new();
-        Dictionary<Module, Vector3> mid = roomMid;
-        mid.Clear();
+        roomMid.Clear();
         HashSet<Module> home = new();
         foreach (Module m in Object.FindObjectsOfType<Module>())
         {
@@ -455,7 +454,7 @@ public class MhzAI : MonoBehaviour
             }
             if (skip) continue;
             cand.Add(m);
-            mid[m] = rb.center;
+            roomMid[m] = rb.center;
         }
         // Home modules come first, then the nearest bounds centre, then x, then z, so ties break
         // the same way on every client.
@@ -463,11 +462,10 @@ public class MhzAI : MonoBehaviour
         {
             int k = home.Contains(b).CompareTo(home.Contains(a));
             if (k != 0) return k;
-            k = Vector3.Distance(mid[a], center).CompareTo(Vector3.Distance(mid[b], center));
+            k = Vector3.Distance(roomMid[a], center).CompareTo(Vector3.Distance(roomMid[b], center));
             if (k != 0) return k;
-            Vector3 p = mid[a];
-            k = p.x.CompareTo(mid[b].x);
-            if (k == 0) { p = mid[a]; k = p.z.CompareTo(mid[b].z); }
+            k = roomMid[a].x.CompareTo(roomMid[b].x);
+            if (k == 0) k = roomMid[a].z.CompareTo(roomMid[b].z);
             return k;
         });
         // Spread beyond the number of modules found reaches nothing more.
@@ -597,9 +595,8 @@ public class MhzAI : MonoBehaviour
                 ParticleSystem.ShapeModule sh = parts[i].shape;
                 sh.radius = baseRadius[i] * grow;
                 ParticleSystem.MainModule mainm = parts[i].main;
-                ParticleSystem.MinMaxCurve b = baseSize[i];
                 // Scaled in place, so a single constant (its max) or a curve keeps its mode.
-                ParticleSystem.MinMaxCurve s = b;
+                ParticleSystem.MinMaxCurve s = baseSize[i];
                 s.constantMin *= grow; s.constantMax *= grow; s.curveMultiplier *= grow;
                 if (mainm.startSize3D) mainm.startSizeX = s;
                 else mainm.startSize = s;
