@@ -632,7 +632,7 @@ public class MhzAI : MonoBehaviour
         /// <summary>
         /// The giants whose static holds the local player. Any one of them keeps the snow on.
         /// </summary>
-        static readonly HashSet<MhzAI> by = new();
+        static readonly HashSet<MhzAI> holders = new();
         AudioSource hiss;
         float strength;
         float nextFrame;
@@ -640,8 +640,8 @@ public class MhzAI : MonoBehaviour
 
         internal static void Set(MhzAI m, bool on)
         {
-            if (on) by.Add(m);
-            else by.Remove(m);
+            if (on) holders.Add(m);
+            else holders.Remove(m);
             if (!instance)
             {
                 GameObject g = new("MHz176 Screen");
@@ -651,7 +651,7 @@ public class MhzAI : MonoBehaviour
             }
         }
 
-        internal static void Remove(MhzAI m) { by.Remove(m); }
+        internal static void Remove(MhzAI m) { holders.Remove(m); }
 
         /// <summary>
         /// Giants destroyed without calling Remove are dropped first, so they cannot keep the snow
@@ -659,8 +659,8 @@ public class MhzAI : MonoBehaviour
         /// </summary>
         void Update()
         {
-            by.RemoveWhere(m => !m);
-            bool on = by.Count > 0;
+            holders.RemoveWhere(m => !m);
+            bool on = holders.Count > 0;
             // Fades fully in or out in about 0.67 seconds.
             strength = Mathf.MoveTowards(strength, on ? 1f : 0f, Time.deltaTime * 1.5f);
             // The hiss starts silent and follows strength, and is destroyed once the fade reaches
