@@ -31,7 +31,7 @@ internal static class Builder
 		if (tried) return;
 		tried = true;
 
-		var robe = (director.enemiesDifficulty1.Concat(director.enemiesDifficulty2).Concat(director.enemiesDifficulty3))
+		var robe = director.enemiesDifficulty1.Concat(director.enemiesDifficulty2).Concat(director.enemiesDifficulty3)
 			.FirstOrDefault(s => s && s.name.Contains("Robe"));
 		if (robe == null) throw new System.Exception("Could not find REPO's Robe enemy to build on. The game may have been updated.");
 
@@ -99,8 +99,8 @@ internal static class Builder
 		}
 
 		// And the rigidbody's own events.
-		foreach (var t in typeof(EnemyRigidbody).GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
-			if (t.FieldType == typeof(UnityEvent)) t.SetValue(erb, new UnityEvent());
+		foreach (var field in typeof(EnemyRigidbody).GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
+			if (field.FieldType == typeof(UnityEvent)) field.SetValue(erb, new UnityEvent());
 
 		RebuildBody(erb);
 		var model = BuildModel(baseMaterial, erb.transform, out var particles);
@@ -159,15 +159,15 @@ internal static class Builder
 			var go = c.gameObject;
 			Object.DestroyImmediate(c);
 			// A grab collider left without any collider goes as well.
-			if (!go.GetComponent<Collider>() && go.GetComponent<PhysGrabObjectCollider>() is { } holder)
-				Object.DestroyImmediate(holder);
+			if (!go.GetComponent<Collider>() && go.GetComponent<PhysGrabObjectCollider>() is { } grabCollider)
+				Object.DestroyImmediate(grabCollider);
 		}
 		if (layer < 0) layer = LayerMask.NameToLayer("PhysGrabObject");
-		var holderGo = new GameObject("1.76 MHz Body") { layer = layer, tag = "Phys Grab Object" };
-		holderGo.transform.SetParent(root, false);
-		var sphere = holderGo.AddComponent<SphereCollider>();
+		var body = new GameObject("1.76 MHz Body") { layer = layer, tag = "Phys Grab Object" };
+		body.transform.SetParent(root, false);
+		var sphere = body.AddComponent<SphereCollider>();
 		sphere.radius = Radius;
-		holderGo.AddComponent<PhysGrabObjectCollider>();
+		body.AddComponent<PhysGrabObjectCollider>();
 
 		// No gravity, and no stun from falling or being grabbed.
 		erb.gravity = false;
@@ -208,9 +208,9 @@ internal static class Builder
 			Particles(core.transform, "Core", "mhz_static2", 30, 0.15f, 0.35f, 0.22f, 0.42f, Radius * 0.3f, line: false, bodyLayer, grey: true),
 		};
 		// The core a brighter white.
-		var core2 = parts[3].main;
+		var coreMain = parts[3].main;
 		// parts[3] is Core, so this is tied to the order above.
-		core2.startColor = new ParticleSystem.MinMaxGradient(new Color(1f, 1f, 1f, 0.95f), new Color(0.80f, 0.82f, 0.90f, 0.85f));
+		coreMain.startColor = new ParticleSystem.MinMaxGradient(new Color(1f, 1f, 1f, 0.95f), new Color(0.80f, 0.82f, 0.90f, 0.85f));
 
 		return core;
 	}
